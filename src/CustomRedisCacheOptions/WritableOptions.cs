@@ -1,0 +1,12 @@
+/*
+ * RedisCacheOptions under its own type, so the write endpoint has its own configuration.
+ */
+using Microsoft.Extensions.Caching.StackExchangeRedis;
+
+namespace WelbeRex.Core.Infrastructure.Redis.CustomRedisCacheOptions
+{
+    public class WritableOptions : RedisCacheOptions
+    {
+
+    }
+}
