@@ -52,7 +52,7 @@ namespace WelbeRex.Core.Infrastructure.Redis.Implementations.Cache
                 // each member. Items added before a failure stay in the set.
                 await collection.ParallelForEachAsync(async item =>
                 {
-                    await _database.SortedSetAddAsync(key, JsonSerializer.Serialize(item), item.Rank);
+                    await _database.SortedSetAddAsync(key, JsonSerializer.Serialize(item, item.GetType()), item.Rank);
                 });
                
             }
