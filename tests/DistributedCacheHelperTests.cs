@@ -121,6 +121,9 @@ namespace WelbeRex.Core.Infrastructure.Redis.Tests
             Assert.Equal(new Player("loaded", 1), again);
             Assert.Equal(1, calls);
             await AssertLifetime(Minute);
+
+            await Helper.RemoveKeyAsync(_key);
+            Assert.Equal(3, await Helper.GetOrSetKeyAsync(_key, () => Task.FromResult(3)));
         }
 
         [Fact(Timeout = 10000)]
@@ -130,6 +133,7 @@ namespace WelbeRex.Core.Infrastructure.Redis.Tests
             Assert.False(await _connection.GetDatabase().KeyExistsAsync(_key));
 
             Assert.Null(await Helper.LockSetCacheValueAsync<Player>(_key, () => throw new InvalidOperationException(), Minute, false));
+            Assert.Equal(7, await Helper.LockSetCacheValueAsync(_key, () => Task.FromResult(7), Minute, false));
 
             Assert.Equal(new Player("b", 2), await Helper.LockSetCacheValueAsync(_key, () => Task.FromResult(new Player("b", 2)), Minute, true));
             await AssertLifetime(TimeSpan.FromDays(1000));

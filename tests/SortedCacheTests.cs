@@ -24,7 +24,8 @@ namespace WelbeRex.Core.Infrastructure.Redis.Tests
             var writable = new WritableSortedCache(writableConnection, NullLogger<WritableSortedCache>.Instance);
             var reader = new ReadonlySortedCache(new ReadonlyConnectionMultiplexer(TestRedis.Configuration));
 
-            await writable.SetKeyAsync(_key, new List<Player> { new("c", 3), new("a", 1), new("d", 4), new("b", 2) });
+            await writable.SetKeyAsync(_key, new List<Player> { new("c", 3), new("a", 1), new("d", 4), new("b", 2) }, TimeSpan.FromMinutes(1));
+            Assert.True(await writableConnection.GetConnection().GetDatabase().KeyTimeToLiveAsync(_key) <= TimeSpan.FromMinutes(1));
 
             Assert.Equal(new List<Player> { new("a", 1), new("b", 2) }, await reader.GetRangeAsync<Player>(_key, 0, 2));
             Assert.Equal(new List<Player> { new("d", 4), new("c", 3) }, await reader.GetRangeAsync<Player>(_key, 0, 2, Order.Descending));
@@ -39,9 +40,10 @@ namespace WelbeRex.Core.Infrastructure.Redis.Tests
             using var connection = await ConnectionMultiplexer.ConnectAsync(TestRedis.Configuration);
             var repository = new CacheSortedRepository(connection, NullLogger<CacheSortedRepository>.Instance);
 
-            await repository.SetKeyAsync(_key, new List<ISortable> { new Player("x", 2), new Player("y", 1), new Player("z", 1) });
+            await repository.SetKeyAsync(_key, new List<ISortable> { new Player("x", 2), new Player("y", 1), new Player("z", 1) }, TimeSpan.FromMinutes(1));
 
-            Assert.Equal(new List<Player> { new("y", 1), new("z", 1), new("x", 2) }, await repository.GetRangeAsync<Player>(_key, 0, 0));
+            Assert.Equal(new List<Player> { new("y", 1), new("z", 1), new("x", 2) }, await repository.GetRangeAsync<Player>(_key, 0, 3));
+            Assert.True(await connection.GetDatabase().KeyTimeToLiveAsync(_key) <= TimeSpan.FromMinutes(1));
             await connection.GetDatabase().KeyDeleteAsync(_key);
         }
     }

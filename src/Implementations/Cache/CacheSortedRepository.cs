@@ -34,8 +34,10 @@ namespace WelbeRex.Core.Infrastructure.Redis.Implementations.Cache
             where T : ISortable
         {
             // Rank ranges are inclusive at both ends, hence the minus one: offset 20 and limit 10
-            // read ranks 20 to 29. With offset 0 and limit 0 the stop is -1, which Redis reads as
-            // the last rank, so the whole set comes back.
+            // read ranks 20 to 29. A limit of 0 is an empty window, as a stop of -1 would read to
+            // the last rank.
+            if (limit == 0)
+                return null;
             var getValues = await _database.SortedSetRangeByRankAsync(key, offset, offset + limit - 1, order);
             if (getValues != null && getValues.Length != 0)
                 return Array.ConvertAll(getValues, val => JsonSerializer.Deserialize<T>(val)).ToList();
@@ -49,11 +51,14 @@ namespace WelbeRex.Core.Infrastructure.Redis.Implementations.Cache
             try
             {
                 // The adds run concurrently. Order does not matter, because the score alone places
-                // each member. Items added before a failure stay in the set.
+                // each member. Items added before a failure stay in the set. The expiry, when given,
+                // is set once every add is done.
                 await collection.ParallelForEachAsync(async item =>
                 {
                     await _database.SortedSetAddAsync(key, JsonSerializer.Serialize(item, item.GetType()), item.Rank);
                 });
+                if (absoluteExpireTime.HasValue)
+                    await _database.KeyExpireAsync(key, absoluteExpireTime);
                
             }
             catch (Exception e)

@@ -7,6 +7,7 @@
  */
 using System;
 using System.Collections.Concurrent;
+using System.Collections.Generic;
 using System.Text.Json;
 using System.Threading;
 using System.Threading.Tasks;
@@ -44,9 +45,9 @@ namespace WelbeRex.Core.Infrastructure.Redis.Implementations.Cache
         public async Task<T> GetOrSetKeyAsync<T>(string key, Func<Task<T>> getDataFunc, TimeSpan? duration = null , bool isWithoutExpiryTime = false)
         {
             var value = await GetKeyAsync<T>(key);
-            // Null means a miss: the key is absent, its JSON did not deserialize, or the read
-            // failed.
-            if (value != null)
+            // Null, or default for a value type, means a miss: the key is absent, its JSON did not
+            // deserialize, or the read failed.
+            if (!EqualityComparer<T>.Default.Equals(value, default))
                 return value;
             // Without a duration, the filled value expires after one minute.
             return await LockSetCacheValueAsync(key, getDataFunc, duration ?? TimeSpan.FromMinutes(1) , isWithoutExpiryTime);
@@ -158,7 +159,7 @@ namespace WelbeRex.Core.Infrastructure.Redis.Implementations.Cache
                 // Checking again after the wait lets callers that queued behind the first filler
                 // return its stored value instead of running the loader again.
                 var value = await GetKeyAsync<T>(key);
-                if (value != null)
+                if (!EqualityComparer<T>.Default.Equals(value, default))
                     return value;
                 data = await GetDataAndSetKey(key, getDataFunc, duration, isWithoutExpiryTime, setOnlyIfNotNull);
             }

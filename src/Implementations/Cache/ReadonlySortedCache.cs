@@ -24,6 +24,8 @@ namespace WelbeRex.Core.Infrastructure.Redis.Implementations.Cache
         {
             // Ranks are inclusive, so offset 0 and limit 5 read ranks 0 to 4. An empty window or a
             // missing key yields null.
+            if (limit == 0)
+                return null;
             var getValues = await _database.SortedSetRangeByRankAsync(key, offset , offset  +  limit - 1 ,  order);
             if(getValues is not null && getValues.Any())
                 return Array.ConvertAll(getValues, val=> JsonSerializer.Deserialize<T>(val)).ToList();

@@ -32,11 +32,13 @@ namespace WelbeRex.Core.Infrastructure.Redis.Implementations.Cache
             {
                 // The adds run concurrently, and the score alone places each member. If a member's
                 // JSON already exists, only its score is updated. Items added before a failure
-                // remain in the set.
+                // remain in the set. The expiry, when given, is set once every add is done.
                 await collection.ParallelForEachAsync(async item =>
                 {
                     await _database.SortedSetAddAsync(key, JsonSerializer.Serialize(item), item.Rank);
                 });
+                if (absoluteExpireTime.HasValue)
+                    await _database.KeyExpireAsync(key, absoluteExpireTime);
                
             }
             catch (Exception e)
