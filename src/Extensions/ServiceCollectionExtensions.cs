@@ -5,6 +5,7 @@
 using System;
 using WelbeRex.Core.Infrastructure.Redis.Contracts.ICache;
 using WelbeRex.Core.Infrastructure.Redis.CustomRedisCacheOptions;
+using WelbeRex.Core.Infrastructure.Redis.Implementations.Cache;
 using Microsoft.Extensions.DependencyInjection;
 
 namespace WelbeRex.Core.Infrastructure.Redis.Extensions
@@ -27,7 +28,7 @@ namespace WelbeRex.Core.Infrastructure.Redis.Extensions
             services.Configure(setupAction);
             // As a singleton, one cache instance, and the connection it keeps, serves every
             // consumer.
-            services.Add(ServiceDescriptor.Singleton<IWritableDistributedCache, WelbeRex.Core.Infrastructure.Redis.Implementations.Cache.WritableDistributedCache>());
+            services.Add(ServiceDescriptor.Singleton<IWritableDistributedCache, WritableDistributedCache>());
             return services;
         }
         public static IServiceCollection AddReadonlyDistributedRedisCache(this IServiceCollection services, Action<ReadonlyOptions> setupAction) {
@@ -39,7 +40,7 @@ namespace WelbeRex.Core.Infrastructure.Redis.Extensions
             }
             services.AddOptions();
             services.Configure(setupAction);
-            services.Add(ServiceDescriptor.Singleton<IReadonlyDistributedCache, WelbeRex.Core.Infrastructure.Redis.Implementations.Cache.ReadonlyDistributedCache>());
+            services.Add(ServiceDescriptor.Singleton<IReadonlyDistributedCache, ReadonlyDistributedCache>());
             return services;
         }
     }
